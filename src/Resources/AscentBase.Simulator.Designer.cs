@@ -48,17 +48,10 @@ namespace Brimerel.MIP.Reader.AscentBase.Simulator.Resources {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {
-        ///  &quot;ProductFamily&quot;: [
-        ///    &quot;Fluoroskan&quot;,
-        ///    &quot;Ascent&quot;
-        ///  ],
-        ///  &quot;Device&quot;: [
-        ///    &quot;Fluoroskan&quot;,
-        ///    &quot;Ascent&quot;,
-        ///    &quot;Luminoskan&quot;
-        ///   ]    
-        ///}.
+        ///   Looks up a localized string similar to &lt;Configuration&gt;
+        ///  &lt;FilterPair ExcitationPosition=&quot;1&quot; ExcitationWavelength=&quot;485&quot; EmissionPosition=&quot;1&quot; EmissionWavelength=&quot;538&quot; ScalingFactorNormal=&quot;1&quot; ScalingFactorSmall=&quot;1&quot; InstallationDate=&quot;2026-01-01T00:00:00&quot; /&gt;
+        ///  &lt;FilterPair ExcitationPosition=&quot;2&quot; ExcitationWavelength=&quot;544&quot; EmissionPosition=&quot;2&quot; EmissionWavelength=&quot;590&quot; ScalingFactorNormal=&quot;1&quot; ScalingFactorSmall=&quot;1&quot; InstallationDate=&quot;2026-01-01T00:00:00&quot; /&gt;
+        ///  &lt;FilterPair ExcitationPosition=&quot;0&quot; ExcitationWavelength=&quot;0&quot; EmissionPosition=&quot;3&quot; EmissionWavelen [rest of string was truncated]&quot;;.
         /// </summary>
         internal static string AscentBaseSimulator {
             get {

@@ -1,0 +1,25 @@
+using System;
+using Brimerel.MIP.Reader.AscentBase.Simulator;
+
+namespace Brimerel.MIP.Reader.AscentBase.Example
+{
+    /// <summary>
+    /// Does the host platform's part: starts the simulator, passes each line of standard input to
+    /// SendCommand and writes each message that comes back to standard output.
+    /// </summary>
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            var simulator = new AscentBaseSimulator();
+            simulator.NewResponse += (sender, e) => Console.WriteLine(e.Message);
+            simulator.Start(0, args.Length > 0 ? args[0] : simulator.SerialNumber);
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                simulator.SendCommand(line);
+            }
+            simulator.Stop();
+        }
+    }
+}

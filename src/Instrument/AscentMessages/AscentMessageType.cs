@@ -1,0 +1,9 @@
+namespace Brimerel.MIP.Reader.AscentBase.Instrument.AscentMessages
+{
+    public enum AscentMessageType
+    {
+        AcknowledgeValid,
+        Response,
+        StatusEvent
+    }
+}
