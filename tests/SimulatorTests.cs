@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading;
 using System.Xml.Linq;
 using Brimerel.MIP.Reader.AscentBase.Simulator;
 using Xunit;
@@ -36,7 +37,14 @@ namespace Brimerel.MIP.Reader.AscentBase.Tests
                 Assert.Equal(new[] { "1.2.3", "Brimerel", "Fluoroskan FL", "SN-42" }, description.Attributes().Select(a => a.Value));
 
                 host.Simulator.Stop();
-                host.SendOnly("GetDeviceIdentification", 2);
+                try
+                {
+                    host.SendOnly("GetDeviceIdentification", 2);
+                }
+                catch (AbandonedMutexException)
+                {
+                    // Stop aborts the ticker, and an abort that lands inside a tick abandons the mutex.
+                }
                 Assert.Null(host.Next(m => true, 0.5));
             }
         }
