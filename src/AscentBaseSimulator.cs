@@ -398,9 +398,12 @@ namespace Brimerel.MIP.Reader.AscentBase.Simulator
             {
                 // Do nothing
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                throw;
+                // ExecuteMainLoop throws only while it holds the mutex, as when a command's payload
+                // does not parse. Release it and report the error, so that the ticker goes on.
+                _mutex.ReleaseMutex();
+                EventHelper.RaiseEvent(CommunicationError, this, new CommunicationMessageEventArgs() { Message = ex.Message, Type = CommunicationMessageType.Received });
             }
         }
 

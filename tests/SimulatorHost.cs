@@ -17,10 +17,13 @@ namespace Brimerel.MIP.Reader.AscentBase.Tests
         public SimulatorHost(string serialNumber = "SN-42")
         {
             Simulator.NewResponse += (sender, e) => _messages.Add(XElement.Parse(e.Message));
+            Simulator.CommunicationError += (sender, e) => Errors.Enqueue(e.Message);
             Simulator.Start(0, serialNumber);
         }
 
         public AscentBaseSimulator Simulator { get; } = new AscentBaseSimulator();
+
+        public ConcurrentQueue<string> Errors { get; } = new ConcurrentQueue<string>();
 
         public void SendOnly(string name, int id, string payload = "")
         {

@@ -98,7 +98,12 @@ namespace Brimerel.MIP.Reader.AscentBase.Tests
                 heated.Send("SetParameters", 1, "<ParameterSet><Parameter name=\"IncubatorSetTemperature\"><Double>37</Double></Parameter>"
                     + "<Parameter name=\"Dispensers\"><Xml><Dispensers><Dispenser>1</Dispenser></Dispensers></Xml></Parameter></ParameterSet>");
                 heated.Send("SetConfiguration", 2, "<SetConfiguration DateTime=\"2030-05-01T12:00:00Z\" />");
-                ambient.Send("SetConfiguration", 1, "<SetConfiguration />");
+                // A line that is not a message, and a payload that does not read, leave the
+                // simulator answering: the second is reported through CommunicationError.
+                ambient.Simulator.SendCommand("not a message");
+                ambient.SendOnly("SetParameters", 1, "<ParameterSet><Parameter name=\"IncubatorSetTemperature\"><String>warm</String></Parameter></ParameterSet>");
+                ambient.Send("SetConfiguration", 2, "<SetConfiguration />");
+                Assert.Single(ambient.Errors);
 
                 var temperature = heated.Next(m => (string)m.Attribute("Name") == "TemperatureEvent").Element(StatusNamespace + "TemperatureEvent");
                 var beam = heated.Next(m => (string)m.Attribute("Name") == "BeamValidationEvent").Element(StatusNamespace + "BeamValidationEvent");

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 
 namespace Brimerel.MIP.Reader.AscentBase.Instrument.AscentMessages
@@ -11,7 +12,20 @@ namespace Brimerel.MIP.Reader.AscentBase.Instrument.AscentMessages
     {
         public static void ParseAscentCommandFromString(string command, ref string name, ref int id, ref string payload)
         {
-            var message = XElement.Parse(command);
+            XElement message;
+            try
+            {
+                message = XElement.Parse(command);
+            }
+            catch (XmlException)
+            {
+                // A line that is not a message is taken as an unknown command of that name, so
+                // that it is answered and leaves the queue.
+                name = command;
+                id = 0;
+                payload = null;
+                return;
+            }
             name = (string)message.Attribute("Name");
             id = (int?)message.Attribute("Id") ?? 0;
             payload = string.Concat(message.Nodes());
