@@ -544,7 +544,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Simulator
         private string HandleGetInstrumentReport()
         {
             var xmlReport = GetInstrumentReportXml();
-            return InstrumentCmdParser.CreateInstrumetReportPayload(xmlReport);
+            return InstrumentCmdParser.CreateInstrumentReportPayload(xmlReport);
         }
 
         private void HandleSetParameters(string cmdXml)

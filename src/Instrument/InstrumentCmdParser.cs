@@ -64,7 +64,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Instrument
         /// <summary>
         /// The report XML is the payload as it stands.
         /// </summary>
-        public static string CreateInstrumetReportPayload(string reportXml)
+        public static string CreateInstrumentReportPayload(string reportXml)
         {
             return reportXml;
         }
