@@ -176,14 +176,14 @@ namespace Brimerel.MIP.Reader.AscentBase.Simulator
 
         private void OnNewResponse(string response)
         {            
-            var measureResultsEventArgs = new CommunicationMessageEventArgs()
+            var responseEventArgs = new CommunicationMessageEventArgs()
             {
                 Message = response,
                 Type = CommunicationMessageType.Received
             };
             // NewResponse fires on the ticker thread while the mutex is held. A handler that calls
             // SendCommand from a different thread and waits on it would deadlock.
-            EventHelper.RaiseEvent(NewResponse, this, measureResultsEventArgs);
+            EventHelper.RaiseEvent(NewResponse, this, responseEventArgs);
         }
         
 
