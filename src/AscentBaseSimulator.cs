@@ -450,7 +450,7 @@ namespace Brimerel.MIP.Reader.AscentBase.Simulator
             do  
             {
                 // While _activetimer is above -1 no command is taken off the queue, and they stay
-                // queued until it returns to -1. It starts at -1 and nothing shown changes it, so
+                // queued until it returns to -1. It starts at -1 and nothing changes it, so
                 // commands are always processed.
                 if (_activetimer > -1)
                 {
